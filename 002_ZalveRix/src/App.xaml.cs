@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ZalveRix
+{
+    public partial class App : Application
+    {
+    }
+}
