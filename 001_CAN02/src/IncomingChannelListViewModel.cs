@@ -419,7 +419,7 @@ namespace CAN02
                 // clears that bit on the rest, which is the same test Initialize uses to decide
                 // which slots to list.
                 model.eeprom.ChannelInfo[byteCount].status |= 0x80;
-                model.eeprom.VehicleSlotConfiguration[byteCount].id = (uint)(VehicleCAN[byteCount].Identifier);
+                model.eeprom.VehicleSlotConfiguration[byteCount].id = (uint)(VehicleCAN[byteCount].Identifier) | (VehicleCAN[byteCount].IsExtended ? 0x80000000 : 0);
                 byte bit = VehicleCAN[byteCount].StartBit;
                 // This is the inverse of the Motorola mapping in Initialize. For example, 63 gives
                 // (0 * 16) - 56 + 63 = 7, and 55 gives (1 * 16) - 56 + 55 = 15.

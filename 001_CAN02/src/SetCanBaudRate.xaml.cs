@@ -34,6 +34,14 @@ namespace CAN02
         {
             this.AcceptChanges();
         }
+
+        /// <summary>
+        /// The checked radio button chooses the number of samples.
+        /// </summary>
+        private void NumberOfSamplesRadioButton_Checked(object sender, RoutedEventArgs e)
+        {
+            ((SetCanBaudRateViewModel)this.mainPanel.DataContext).NumberOfSamples = (sender == this.threeSamplesRadioButton) ? NumberOfSamples.Three : NumberOfSamples.One;
+        }
         #endregion
 
         #region Private methods

@@ -72,7 +72,12 @@ namespace ZalveRix
                 // the loader can find it.
                 if (File.Exists(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), reqDLL.Name)))
                 {//The required DLL was found
-                    if (RequiredDLLFound != null)
+                    if (!CheckDLLIsUpToDate(reqDLL))
+                    {
+                        Internet.dllDownloaded += Internet_FileDownloaded;
+                        Internet.DownloadDLL(reqDLL);
+                    }
+                    else if (RequiredDLLFound != null)
                     {
                         // The event is static, so it is raised with a null sender. Subscribers get
                         // everything they need from the event args.

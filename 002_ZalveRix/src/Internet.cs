@@ -28,7 +28,7 @@ namespace ZalveRix
         static Internet()
         {
             FileDownloader = new BackgroundWorker();
-            FileDownloader = new BackgroundWorker();
+            FileDownloader.DoWork += new DoWorkEventHandler(DownloadFile);
             FileDownloader.WorkerSupportsCancellation = true;
         }
 
@@ -53,6 +53,9 @@ namespace ZalveRix
                     xmldoc.Save("SupportedModules.xml");
                 }
             }
+            FileDownloader.RunWorkerCompleted += new RunWorkerCompletedEventHandler(FileDownloader_SupportedModulesXMLDownloaded);
+            string filename = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melmevo\\ModuleConfig\\temp\\SupportedModules.xml");
+            FileDownloader.RunWorkerAsync(new FileToDownload(new Uri("http://www.modulevendor.example/_downloads/SupportedModules.xml"), filename, true));
         }
 
         public static void DownloadDLL(DLL RequiredDLL)
