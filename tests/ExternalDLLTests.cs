@@ -46,6 +46,24 @@ namespace ZalveRix.Tests
         }
 
         [Fact]
+        public void APlugInInAFolderOfItsOwnGivesItsVersion()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string copy = Path.Combine(folder, "CAN02.dll");
+            Directory.CreateDirectory(folder);
+            try
+            {
+                File.Copy(typeof(CAN02.BitTimingSetting).Assembly.Location, copy);
+
+                Assert.Equal(typeof(CAN02.BitTimingSetting).Assembly.GetName().Version, ExternalDLL.GetDLLVersion(copy));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void TheSupportedModulesFileGivesItsVersion()
         {
             string file = Path.Combine(Path.GetDirectoryName(typeof(ExternalDLL).Assembly.Location), "SupportedModules.xml");

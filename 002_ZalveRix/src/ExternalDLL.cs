@@ -246,26 +246,10 @@ namespace ZalveRix
         /// <returns>The version of the requested dll</returns>
         internal static Version GetDLLVersion(string dll)
         {
-            Version dllVersion = null;
-
-            // The ".dll" extension is removed because AppDomain.Load expects an assembly name, not
-            // a file name. For example, "Plugin.dll" becomes "Plugin".
-            if (dll.EndsWith(".dll", StringComparison.OrdinalIgnoreCase))
-            {
-                dll = dll.Remove(dll.Length - 4);
-            }
-
-            System.Security.Policy.Evidence evidence = AppDomain.CurrentDomain.Evidence;
-            // The assembly is loaded into a temporary domain based at the application directory,
-            // and that domain is unloaded once the version has been read.
-            AppDomain domain = AppDomain.CreateDomain("TestDomain", evidence, AppDomain.CurrentDomain.BaseDirectory, System.IO.Path.GetFullPath(Assembly.GetExecutingAssembly().FullName), true);
-
-            Assembly assemblyWordTemplate = domain.Load(dll);
-            dllVersion = assemblyWordTemplate.GetName().Version;
-
-            AppDomain.Unload(domain);
-            domain = null;
-            return dllVersion;
+            // A bare name such as "Plugin.dll" is the file beside the application, and a full path
+            // is that file. The version is read from the file without loading it, so the file can
+            // still be replaced by a newer one.
+            return AssemblyName.GetAssemblyName(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), dll)).Version;
         }
 
         /// <summary>
