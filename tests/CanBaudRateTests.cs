@@ -25,8 +25,8 @@ namespace ZalveRix.Tests
         [Fact]
         public void TheStr73SearchKeepsWholeQuantumCountsWithPropNoLongerThanPhase()
         {
-            // 500 kHz +-10% on 16 MHz: the four 16-quantum settings at 500 kHz and one of 10 quanta
-            // at 533 kHz; the 15- and 17-quantum settings in the window are not the truncated count.
+            // 500 kHz +-10% on 16 MHz: the four 16-quantum settings at 500 kHz and one of 11 quanta
+            // at 485 kHz; the 15- and 17-quantum settings in the window are not the nearest count.
             var wide = CanBaudRateCalculator.GetBitTimingRegisterSetting(500, CanChipType.Str73, 16, 10, NumberOfSamples.One, 50)
                 .Select(s => Tuple.Create(s.Btr[0], s.Btr[1])).ToArray();
             Assert.Equal(new[]
@@ -35,7 +35,7 @@ namespace ZalveRix.Tests
                 Tuple.Create((byte)0x58, (byte)0x41),
                 Tuple.Create((byte)0x49, (byte)0x81),
                 Tuple.Create((byte)0x3A, (byte)0xC1),
-                Tuple.Create((byte)0x07, (byte)0x02),
+                Tuple.Create((byte)0x17, (byte)0x02),
             }, wide);
 
             // 16000 / 24 kHz needs 12 quanta at prescaler 2: prop 3 with phase 1 is left out.
@@ -43,6 +43,11 @@ namespace ZalveRix.Tests
             Assert.Equal(2, exact.Count);
             Assert.Equal(new byte[] { 0x27, 0x01 }, exact[0].Btr);
             Assert.Equal(new byte[] { 0x18, 0x41 }, exact[1].Btr);
+
+            // A 500 kHz setting lies in the window of 510 kHz +-5%, below the required rate, and
+            // 16000 / 28 kHz is met exactly by 14 quanta at prescaler 2.
+            Assert.Contains(CanBaudRateCalculator.GetBitTimingRegisterSetting(510, CanChipType.Str73, 16, 5, NumberOfSamples.One, 50), s => s.Btr[0] == 0x67 && s.Btr[1] == 0x01);
+            Assert.Equal(3, CanBaudRateCalculator.GetBitTimingRegisterSetting(16000d / 28, CanChipType.Str73, 16, 0, NumberOfSamples.One, 50).Count);
         }
 
         [Theory]

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using HelperClasses;
 using Xunit;
 
@@ -19,6 +20,16 @@ namespace ZalveRix.Tests
                 encryption.Encrypt(new MemoryStream(data), file);
                 Assert.NotEqual(data, File.ReadAllBytes(file).Take(data.Length).ToArray());
 
+                using (MemoryStream decrypted = new MemoryStream())
+                {
+                    encryption.Decrypt(file, decrypted);
+                    Assert.Equal(data, decrypted.ToArray());
+                }
+
+                // A stream just written is left at its end; all of it is still encrypted.
+                MemoryStream written = new MemoryStream();
+                written.Write(data, 0, data.Length);
+                Assert.True(Task.Run(() => encryption.Encrypt(written, file)).Wait(10000));
                 using (MemoryStream decrypted = new MemoryStream())
                 {
                     encryption.Decrypt(file, decrypted);

@@ -244,8 +244,8 @@ namespace CAN02
                                         //If we are checking three samples we must ensure there are two more tqs left in TSeg1.
                                         if (numberOfSamples == NumberOfSamples.One || val >= val3 + (2 * sampleCount)) 
                                         {
-                                            //Works out total of sampleCount calculations in a single bit time.
-                                            double tqCount = (val + val2 + val3) / sampleCount;
+                                            //Works out the quanta in a single bit time: one sync quantum, TSEG1 and TSEG2.
+                                            double tqCount = 3 + seg1 + seg2;
                                             // Only settings of 8 to 25 quanta per bit are kept.
                                             if (tqCount >= 8 && tqCount <= 25)
                                             {                                       
@@ -336,10 +336,10 @@ namespace CAN02
                             && Maths.Compare(time, maxBaudRateHz) != ValueIs.Greater)
                         {
                             double total2 = 1 / requiredBaudRateHz; //Time for entire bit.
-                            // The quanta per bit the required rate needs, cut down to a whole
-                            // number. Kept only when it equals the candidate total, so a setting
-                            // is kept only if it lands on the truncated quantum count.
-                            byte sum = (byte)(total2 / deltaTime); //Sum total of sync, prop, phase1 and 2.
+                            // The quanta per bit the required rate needs, rounded to the nearest
+                            // whole number. Kept only when it equals the candidate total, so a
+                            // setting is kept only if it lands on the nearest quantum count.
+                            byte sum = (byte)Math.Round(total2 / deltaTime); //Sum total of sync, prop, phase1 and 2.
 
                             // The added prop <= phase rule drops settings with a long first
                             // segment.

@@ -44,7 +44,6 @@ namespace CAN02
             this.model = new CAN02_Model(applicationCOMPort.DownloadEEPROM(ProtocolType, startAddress, endAddress - startAddress).ToArray());
             this.ProgressUpdated += OnProgressUpdated;
             this.ProgressComplete += OnProgressComplete;
-            CanDataBase.LoadComplete += new EventHandler<CanDataBase.LoadCompleteEventArgs>(CanDataBase_LoadComplete);
             Initialize();
         }
 
@@ -581,7 +580,10 @@ namespace CAN02
             // before any database has been loaded.
             string Path = LoadedDataBase == null ? string.Empty : LoadedDataBase.DirectoryName;
 
+            // LoadComplete is raised before Load returns, so the handler is held for this load only.
+            CanDataBase.LoadComplete += new EventHandler<CanDataBase.LoadCompleteEventArgs>(CanDataBase_LoadComplete);
             CanDataBase.Load(CanDataBase.FileType.DBC, Path);
+            CanDataBase.LoadComplete -= new EventHandler<CanDataBase.LoadCompleteEventArgs>(CanDataBase_LoadComplete);
         }
 
         private void CanDataBase_LoadComplete(object sender, CanDataBase.LoadCompleteEventArgs e)

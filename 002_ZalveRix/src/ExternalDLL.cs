@@ -279,36 +279,42 @@ namespace ZalveRix
                     System.Security.Policy.Evidence evidence = AppDomain.CurrentDomain.Evidence;
                     AppDomain domain = AppDomain.CreateDomain("TestDomain", evidence, AppDomain.CurrentDomain.BaseDirectory, System.IO.Path.GetFullPath(Assembly.GetExecutingAssembly().FullName), true);
 
-                    Assembly assemblyWordTemplate = domain.Load(dll);
-
-                    // Find all types that derive directly from UserControl
-                    Type[] types = assemblyWordTemplate.GetTypes();
-                    foreach (Type type in types)
+                    try
                     {
-                        // Only types whose direct base is UserControl are considered. A control
-                        // that derives from another UserControl subclass is skipped.
-                        if ((type.BaseType != null) && (type.BaseType == typeof(UserControl)))
+                        Assembly assemblyWordTemplate = domain.Load(dll);
+
+                        // Find all types that derive directly from UserControl
+                        Type[] types = assemblyWordTemplate.GetTypes();
+                        foreach (Type type in types)
                         {
-                            ConstructorInfo[] constructors = type.GetConstructors();
-                            foreach (ConstructorInfo constructor in constructors)
+                            // Only types whose direct base is UserControl are considered. A control
+                            // that derives from another UserControl subclass is skipped.
+                            if ((type.BaseType != null) && (type.BaseType == typeof(UserControl)))
                             {
-                                // Every public three-parameter constructor that is found is
-                                // invoked, and each result overwrites the previous one. The
-                                // control built last is the one returned.
-                                if (constructor.GetParameters().Length == 3)
+                                ConstructorInfo[] constructors = type.GetConstructors();
+                                foreach (ConstructorInfo constructor in constructors)
                                 {
-                                    // The arguments are passed in the order unit info, protocol
-                                    // type, COM port, so the constructor must take them in that
-                                    // order.
-                                    userControl = (UserControl)constructor.Invoke(new object[] { UnitInfo, ProtocolType, comPort });
+                                    // Every public three-parameter constructor that is found is
+                                    // invoked, and each result overwrites the previous one. The
+                                    // control built last is the one returned.
+                                    if (constructor.GetParameters().Length == 3)
+                                    {
+                                        // The arguments are passed in the order unit info, protocol
+                                        // type, COM port, so the constructor must take them in that
+                                        // order.
+                                        userControl = (UserControl)constructor.Invoke(new object[] { UnitInfo, ProtocolType, comPort });
+                                    }
                                 }
                             }
                         }
                     }
-                    // The separate domain is unloaded only after the control has been created from
-                    // the types it loaded.
-                    AppDomain.Unload(domain);
-                    domain = null;
+                    finally
+                    {
+                        // The separate domain is unloaded once the control has been created from
+                        // the types it loaded, and also when loading or creating it fails.
+                        AppDomain.Unload(domain);
+                        domain = null;
+                    }
 
                     AppDomain.CurrentDomain.GetAssemblies();
                 }

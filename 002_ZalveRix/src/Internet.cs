@@ -55,13 +55,13 @@ namespace ZalveRix
             }
             FileDownloader.RunWorkerCompleted += new RunWorkerCompletedEventHandler(FileDownloader_SupportedModulesXMLDownloaded);
             string filename = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melmevo\\ModuleConfig\\temp\\SupportedModules.xml");
-            FileDownloader.RunWorkerAsync(new FileToDownload(new Uri("http://www.modulevendor.example/_downloads/SupportedModules.xml"), filename, true));
+            FileDownloader.RunWorkerAsync(new FileToDownload(new Uri("https://www.modulevendor.example/_downloads/SupportedModules.xml"), filename, true));
         }
 
         public static void DownloadDLL(DLL RequiredDLL)
         {
             FileDownloader.RunWorkerCompleted += new RunWorkerCompletedEventHandler(FileDownloader_DLLDownloaded);
-            string url = "http://www.modulevendor.example/_downloads/" + RequiredDLL.Name;
+            string url = "https://www.modulevendor.example/_downloads/" + RequiredDLL.Name;
             string filename = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melmevo\\ModuleConfig\\temp");
             filename = Path.Combine(filename, RequiredDLL.Name);
             FileDownloader.RunWorkerAsync(new FileToDownload(new Uri(url), filename, true, RequiredDLL));
@@ -138,19 +138,21 @@ namespace ZalveRix
                     Directory.CreateDirectory(Path.GetDirectoryName(((FileToDownload)e.Argument).Destination));
                 if (!File.Exists(((FileToDownload)e.Argument).Destination) || ((FileToDownload)e.Argument).Overwrite)
                 {
-                    WebClient client = new WebClient();
-                    try
+                    using (WebClient client = new WebClient())
                     {
-                        byte[] rData = client.DownloadData(((FileToDownload)e.Argument).Source);
-                        using (BinaryWriter writer = new BinaryWriter(File.Open(((FileToDownload)e.Argument).Destination, FileMode.Create)))
+                        try
                         {
-                            writer.Write(rData);
+                            byte[] rData = client.DownloadData(((FileToDownload)e.Argument).Source);
+                            using (BinaryWriter writer = new BinaryWriter(File.Open(((FileToDownload)e.Argument).Destination, FileMode.Create)))
+                            {
+                                writer.Write(rData);
+                            }
+                            result = true;
                         }
-                        result = true;
-                    }
-                    catch (Exception exception)
-                    {
-                        result = exception;
+                        catch (Exception exception)
+                        {
+                            result = exception;
+                        }
                     }
                 }
             }

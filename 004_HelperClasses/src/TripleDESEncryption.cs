@@ -56,6 +56,7 @@ namespace HelperClasses
             byte[] bin = new byte[blockSize];
             long rdlen = 0;
             long totlen = fin.Length;
+            fin.Position = 0;     //read the whole input, even a stream left at its end after writing
 
             //declare the Tripple DES service class instance.
             TripleDESCryptoServiceProvider tdes = new TripleDESCryptoServiceProvider();
