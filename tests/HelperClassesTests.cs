@@ -10,7 +10,7 @@ namespace ZalveRix.Tests
     public class HelperClassesTests
     {
         [Fact]
-        public void RMSFEncryptionGivesTheSameBytesBack()
+        public async Task RMSFEncryptionGivesTheSameBytesBack()
         {
             byte[] data = Enumerable.Range(0, 1000).Select(i => (byte)(i * 31)).ToArray();
             string file = Path.GetTempFileName();
@@ -29,7 +29,8 @@ namespace ZalveRix.Tests
                 // A stream just written is left at its end; all of it is still encrypted.
                 MemoryStream written = new MemoryStream();
                 written.Write(data, 0, data.Length);
-                Assert.True(Task.Run(() => encryption.Encrypt(written, file)).Wait(10000));
+                Task encrypt = Task.Run(() => encryption.Encrypt(written, file));
+                Assert.Same(encrypt, await Task.WhenAny(encrypt, Task.Delay(10000)));
                 using (MemoryStream decrypted = new MemoryStream())
                 {
                     encryption.Decrypt(file, decrypted);
