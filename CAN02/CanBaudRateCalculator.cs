@@ -359,51 +359,5 @@ namespace CAN02
 
             return new ReadOnlyCollection<BitTimingSetting>(results);
         } 
-    
-        /// <summary>
-        /// Class to store CAN Settings.
-        /// </summary>
-        private class CanSettings
-        {            
-            /// <summary>
-            /// Fields given by one constructor stay zero in the other: Sjw, Tseg1 and Tseg2 for
-            /// Str73, and PropTq for Intel.
-            /// </summary>
-            internal readonly byte Brp;
-            internal readonly byte Seg1;
-            internal readonly byte Seg2;
-            internal readonly byte Sjw;
-            internal readonly byte PropTq;
-
-            /// <summary>
-            /// Tseg1 and Tseg2 are lengths in seconds, not register values.
-            /// </summary>
-            internal readonly double Tseg1;
-            internal readonly double Tseg2;
-            /// <summary>
-            /// BitRate is held in kHz.
-            /// </summary>
-            internal readonly double BitRate;
-
-            internal CanSettings(byte brp, byte seg1, byte seg2, byte sjw, double tseg1, double tseg2, double bitRate)
-            {
-                Brp = brp;
-                Seg1 = seg1;
-                Seg2 = seg2;
-                Sjw = sjw;
-                Tseg1 = tseg1;
-                Tseg2 = tseg2;
-                BitRate = bitRate;
-            }
-
-            internal CanSettings(byte brp, byte seg1, byte seg2, byte propTq, double bitRate)
-            {
-                Brp = brp;
-                Seg1 = seg1;
-                Seg2 = seg2;
-                PropTq = propTq;
-                BitRate = bitRate;
-            }
-        }
     }
 }
