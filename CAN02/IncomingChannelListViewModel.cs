@@ -59,7 +59,7 @@ namespace CAN02
             // non-zero and bit 0x80 of its status is set. An OutgoingID is created for every slot,
             // used or not, so OutgoingIDs always has 16 entries and can be indexed by any channel
             // position.
-            for (int byteCount = 0; byteCount < 16; byteCount++)
+            for (int byteCount = 0; byteCount < CAN02_Model.NUM_CHANNELS; byteCount++)
             {
                 if ((model.eeprom.VehicleSlotConfiguration[byteCount].id != 0) && ((model.eeprom.ChannelInfo[byteCount].status & 0x0080) == 0x0080))
                 {
@@ -470,7 +470,7 @@ namespace CAN02
             // Unused slots are reset to a neutral state: id 0, scale 1, offset 0. Their request
             // and response IDs are still written from OutgoingIDs, so a slot's IDs survive even
             // while it holds no signal.
-            for (; byteCount < 16; byteCount++)
+            for (; byteCount < CAN02_Model.NUM_CHANNELS; byteCount++)
             {
                 model.eeprom.ChannelInfo[byteCount].status &= ~0x80;
                 model.eeprom.VehicleSlotConfiguration[byteCount].id = 0;
@@ -505,7 +505,7 @@ namespace CAN02
         #endregion
 
         #region Add
-        public Boolean CanAdd { get { return VehicleCAN.Count < 16; } }
+        public Boolean CanAdd { get { return VehicleCAN.Count < CAN02_Model.NUM_CHANNELS; } }
         public void Add()
         {
             CanFullSignal temp = new CanFullSignal();
