@@ -59,29 +59,29 @@ namespace CAN02
             // non-zero and bit 0x80 of its status is set. An OutgoingID is created for every slot,
             // used or not, so OutgoingIDs always has 16 entries and can be indexed by any channel
             // position.
-            for (int byteCount = 0; byteCount < CAN02_Model.NUM_CHANNELS; byteCount++)
+            for (int slot = 0; slot < CAN02_Model.NUM_CHANNELS; slot++)
             {
-                if ((model.eeprom.VehicleSlotConfiguration[byteCount].id != 0) && ((model.eeprom.ChannelInfo[byteCount].status & 0x0080) == 0x0080))
+                if ((model.eeprom.VehicleSlotConfiguration[slot].id != 0) && ((model.eeprom.ChannelInfo[slot].status & 0x0080) == 0x0080))
                 {
                     CanFullSignal signal = new CanFullSignal();
 
                     // Bit 31 of the stored id is the extended-frame flag, read separately below.
                     // It is masked off here so the identifier stays a positive int.
-                    signal.Identifier = (int)((model.eeprom.VehicleSlotConfiguration[byteCount].id) & 0x7FFFFFFF); //Ident is signed int - mask as usual
+                    signal.Identifier = (int)((model.eeprom.VehicleSlotConfiguration[slot].id) & 0x7FFFFFFF); //Ident is signed int - mask as usual
                     // The direction byte packs several flags: 0x80 selects Intel order, 0x40
                     // signed, 0x08 float, 0x10 double, 0x20 ASCII and 0x01 encrypted.
                     // GetNewSettings writes the same bits, so the two must change together.
-                    signal.ByteOrder = (model.eeprom.VehicleSlotConfiguration[byteCount].direction & 0x80) == 0x80 ? ByteOrder.Intel : ByteOrder.Motorola;
+                    signal.ByteOrder = (model.eeprom.VehicleSlotConfiguration[slot].direction & 0x80) == 0x80 ? ByteOrder.Intel : ByteOrder.Motorola;
                     signal.DataFormat = Melmevo.DataSource.DataFormat.Unsigned;
-                    if ((model.eeprom.VehicleSlotConfiguration[byteCount].direction & 0x040) == 0x0040) signal.DataFormat = Melmevo.DataSource.DataFormat.Signed;
+                    if ((model.eeprom.VehicleSlotConfiguration[slot].direction & 0x040) == 0x0040) signal.DataFormat = Melmevo.DataSource.DataFormat.Signed;
                     // The format checks run in order, so if several format bits are set the last
                     // one that matches wins. ASCII beats double, double beats float, and float
                     // beats signed.
-                    if ((model.eeprom.VehicleSlotConfiguration[byteCount].direction & 0x0008) == 0x0008) signal.DataFormat = Melmevo.DataSource.DataFormat.Float;
-                    if ((model.eeprom.VehicleSlotConfiguration[byteCount].direction & 0x0010) == 0x0010) signal.DataFormat = Melmevo.DataSource.DataFormat.Double;
-                    if ((model.eeprom.VehicleSlotConfiguration[byteCount].direction & 0x0020) == 0x0020) signal.DataFormat = Melmevo.DataSource.DataFormat.ASCII;
-                    signal.IsEncrypted = ((model.eeprom.VehicleSlotConfiguration[byteCount].direction & 1) == 1);
-                    byte bit = model.eeprom.VehicleSlotConfiguration[byteCount].start;
+                    if ((model.eeprom.VehicleSlotConfiguration[slot].direction & 0x0008) == 0x0008) signal.DataFormat = Melmevo.DataSource.DataFormat.Float;
+                    if ((model.eeprom.VehicleSlotConfiguration[slot].direction & 0x0010) == 0x0010) signal.DataFormat = Melmevo.DataSource.DataFormat.Double;
+                    if ((model.eeprom.VehicleSlotConfiguration[slot].direction & 0x0020) == 0x0020) signal.DataFormat = Melmevo.DataSource.DataFormat.ASCII;
+                    signal.IsEncrypted = ((model.eeprom.VehicleSlotConfiguration[slot].direction & 1) == 1);
+                    byte bit = model.eeprom.VehicleSlotConfiguration[slot].start;
                     // For Motorola signals the stored start bit counts bytes from the other end of
                     // the 8-byte frame. The bit's position inside its byte stays the same and the
                     // byte index is mirrored. For example, a stored 7 becomes 56 - 0 + 7 = 63, and
@@ -94,16 +94,16 @@ namespace CAN02
                         bit = (byte)i;
                     }
                     signal.StartBit = bit;
-                    signal.Length = model.eeprom.VehicleSlotConfiguration[byteCount].length;
-                    signal.Scale = model.eeprom.VehicleSlotConfiguration[byteCount].scale;
-                    signal.Offset = model.eeprom.VehicleSlotConfiguration[byteCount].offset;
-                    signal.IsExtended = (model.eeprom.VehicleSlotConfiguration[byteCount].id & 0x80000000) == 0x80000000;
-                    signal.Name = model.eeprom.ChannelInfo[byteCount].Name;
-                    signal.Units = model.eeprom.ChannelInfo[byteCount].Units;
+                    signal.Length = model.eeprom.VehicleSlotConfiguration[slot].length;
+                    signal.Scale = model.eeprom.VehicleSlotConfiguration[slot].scale;
+                    signal.Offset = model.eeprom.VehicleSlotConfiguration[slot].offset;
+                    signal.IsExtended = (model.eeprom.VehicleSlotConfiguration[slot].id & 0x80000000) == 0x80000000;
+                    signal.Name = model.eeprom.ChannelInfo[slot].Name;
+                    signal.Units = model.eeprom.ChannelInfo[slot].Units;
                     VehicleCAN.Add(signal);
                 }
 
-                OutgoingIDs.Add(new OutgoingID(model.eeprom.CANSlotConfiguration[byteCount].requestID, model.eeprom.CANSlotConfiguration[byteCount].responseID, model));
+                OutgoingIDs.Add(new OutgoingID(model.eeprom.CANSlotConfiguration[slot].requestID, model.eeprom.CANSlotConfiguration[slot].responseID, model));
             }
 
             // In user-polled and timed modes, byte 2 of moduleData is forced to 0. The OutputMode
@@ -350,7 +350,7 @@ namespace CAN02
             // that is no longer in the list.
             if (VehicleCAN != null && OutgoingChannels != null)
             {
-                List<OutgoingChannel> temp = new List<OutgoingChannel>();
+                List<OutgoingChannel> channels = new List<OutgoingChannel>();
                 OutgoingChannel outgoing;
 
                 // The limits are 0x7FF for 11-bit standard identifiers and 0x1FFFFFFF for 29-bit
@@ -358,25 +358,25 @@ namespace CAN02
                 // larger request or response ID down to 0x7FF.
                 UInt32 MaxRange = (uint)(model.eeprom.CANSettings.extendedIdents != 0 ? 0x1FFFFFFF : 0x7FF);
 
-                for (Int32 byteCount = 0; byteCount < VehicleCAN.Count; byteCount++)
+                for (Int32 slot = 0; slot < VehicleCAN.Count; slot++)
                 {
                     // When packed, two signals share one frame. Even positions start a new frame
                     // using the OutgoingID at that position, and odd positions fill its upper four
                     // bytes. For example, 5 signals give 3 frames, and the last frame has no
                     // Data4_7. When not packed, every signal gets its own frame.
-                    if (!IsPacked || byteCount % 2 == 0)
+                    if (!IsPacked || slot % 2 == 0)
                     {
                         outgoing = new OutgoingChannel();
-                        outgoing.ID = (OutgoingIDs[byteCount]);
-                        outgoing.Data0_3 = VehicleCAN[byteCount];
+                        outgoing.ID = (OutgoingIDs[slot]);
+                        outgoing.Data0_3 = VehicleCAN[slot];
                         outgoing.IsUserPolled = (OutputMode == CANModes.POLLED_USER) ? Visibility.Visible : Visibility.Collapsed;
-                        temp.Add(outgoing);
+                        channels.Add(outgoing);
                     }
                     else
-                        temp[temp.Count - 1].Data4_7 = vehicleCAN[byteCount];
+                        channels[channels.Count - 1].Data4_7 = vehicleCAN[slot];
                 }
 
-                OutgoingChannels = new ObservableCollection<OutgoingChannel>(temp);
+                OutgoingChannels = new ObservableCollection<OutgoingChannel>(channels);
 
                 foreach (OutgoingChannel outgoingChannel in OutgoingChannels)
                 {
@@ -410,19 +410,19 @@ namespace CAN02
             // byte.
             model.eeprom.CANSettings.txCount = (byte)VehicleCAN.Count;
 
-            Int32 byteCount;
+            Int32 slot;
 
-            for (byteCount = 0; byteCount < VehicleCAN.Count; byteCount++)
+            for (slot = 0; slot < VehicleCAN.Count; slot++)
             {
                 // Positions below the channel count are marked used with 0x80. The second loop
                 // clears that bit on the rest, which is the same test Initialize uses to decide
                 // which slots to list.
-                model.eeprom.ChannelInfo[byteCount].status |= 0x80;
-                model.eeprom.VehicleSlotConfiguration[byteCount].id = (uint)(VehicleCAN[byteCount].Identifier) | (VehicleCAN[byteCount].IsExtended ? 0x80000000 : 0);
-                byte bit = VehicleCAN[byteCount].StartBit;
+                model.eeprom.ChannelInfo[slot].status |= 0x80;
+                model.eeprom.VehicleSlotConfiguration[slot].id = (uint)(VehicleCAN[slot].Identifier) | (VehicleCAN[slot].IsExtended ? 0x80000000 : 0);
+                byte bit = VehicleCAN[slot].StartBit;
                 // This is the inverse of the Motorola mapping in Initialize. For example, 63 gives
                 // (0 * 16) - 56 + 63 = 7, and 55 gives (1 * 16) - 56 + 55 = 15.
-                if (VehicleCAN[byteCount].ByteOrder == Melmevo.DataSource.ByteOrder.Motorola)
+                if (VehicleCAN[slot].ByteOrder == Melmevo.DataSource.ByteOrder.Motorola)
                 {
                     int i = bit;
                     i = (63 - i) / 8;
@@ -431,55 +431,55 @@ namespace CAN02
                     i = i + bit;
                     bit = (byte)i;
                 }
-                model.eeprom.VehicleSlotConfiguration[byteCount].start = bit;
-                model.eeprom.VehicleSlotConfiguration[byteCount].length = VehicleCAN[byteCount].Length;
-                model.eeprom.VehicleSlotConfiguration[byteCount].scale = (float)VehicleCAN[byteCount].Scale;
-                model.eeprom.VehicleSlotConfiguration[byteCount].offset = (float)vehicleCAN[byteCount].Offset;
+                model.eeprom.VehicleSlotConfiguration[slot].start = bit;
+                model.eeprom.VehicleSlotConfiguration[slot].length = VehicleCAN[slot].Length;
+                model.eeprom.VehicleSlotConfiguration[slot].scale = (float)VehicleCAN[slot].Scale;
+                model.eeprom.VehicleSlotConfiguration[slot].offset = (float)vehicleCAN[slot].Offset;
                 // The direction byte is rebuilt from zero here. Any bits other than byte order,
                 // format and encryption that were read from the module are therefore not kept.
-                model.eeprom.VehicleSlotConfiguration[byteCount].direction = VehicleCAN[byteCount].ByteOrder == Melmevo.DataSource.ByteOrder.Intel ? (byte)0x80 : (byte)0;
-                switch (VehicleCAN[byteCount].DataFormat)
+                model.eeprom.VehicleSlotConfiguration[slot].direction = VehicleCAN[slot].ByteOrder == Melmevo.DataSource.ByteOrder.Intel ? (byte)0x80 : (byte)0;
+                switch (VehicleCAN[slot].DataFormat)
                 {
                     case Melmevo.DataSource.DataFormat.Signed:
-                        model.eeprom.VehicleSlotConfiguration[byteCount].direction |= 0x40;
+                        model.eeprom.VehicleSlotConfiguration[slot].direction |= 0x40;
                         break;
                     case Melmevo.DataSource.DataFormat.Float:
-                        model.eeprom.VehicleSlotConfiguration[byteCount].direction |= 0x08;
+                        model.eeprom.VehicleSlotConfiguration[slot].direction |= 0x08;
                         break;
                     case Melmevo.DataSource.DataFormat.Double:
-                        model.eeprom.VehicleSlotConfiguration[byteCount].direction |= 0x10;
+                        model.eeprom.VehicleSlotConfiguration[slot].direction |= 0x10;
                         break;
                     case Melmevo.DataSource.DataFormat.ASCII:
-                        model.eeprom.VehicleSlotConfiguration[byteCount].direction |= 0x20;
+                        model.eeprom.VehicleSlotConfiguration[slot].direction |= 0x20;
                         break;
                     case Melmevo.DataSource.DataFormat.Unsigned:
                         break;
 
                 }
 
-                if (vehicleCAN[byteCount].IsEncrypted)
-                    model.eeprom.VehicleSlotConfiguration[byteCount].direction |= 0x01;
+                if (vehicleCAN[slot].IsEncrypted)
+                    model.eeprom.VehicleSlotConfiguration[slot].direction |= 0x01;
 
                 //Name & Units
-                model.eeprom.ChannelInfo[byteCount].Name = VehicleCAN[byteCount].Name;
-                model.eeprom.ChannelInfo[byteCount].Units = VehicleCAN[byteCount].Units;
-                model.eeprom.CANSlotConfiguration[byteCount].requestID = (OutgoingIDs[byteCount].Request);
-                model.eeprom.CANSlotConfiguration[byteCount].responseID = (OutgoingIDs[byteCount].Response);
+                model.eeprom.ChannelInfo[slot].Name = VehicleCAN[slot].Name;
+                model.eeprom.ChannelInfo[slot].Units = VehicleCAN[slot].Units;
+                model.eeprom.CANSlotConfiguration[slot].requestID = (OutgoingIDs[slot].Request);
+                model.eeprom.CANSlotConfiguration[slot].responseID = (OutgoingIDs[slot].Response);
             }
 
             // Unused slots are reset to a neutral state: id 0, scale 1, offset 0. Their request
             // and response IDs are still written from OutgoingIDs, so a slot's IDs survive even
             // while it holds no signal.
-            for (; byteCount < CAN02_Model.NUM_CHANNELS; byteCount++)
+            for (; slot < CAN02_Model.NUM_CHANNELS; slot++)
             {
-                model.eeprom.ChannelInfo[byteCount].status &= ~0x80;
-                model.eeprom.VehicleSlotConfiguration[byteCount].id = 0;
-                model.eeprom.VehicleSlotConfiguration[byteCount].start = 0;
-                model.eeprom.VehicleSlotConfiguration[byteCount].length = 0;
-                model.eeprom.VehicleSlotConfiguration[byteCount].scale = 1f;
-                model.eeprom.VehicleSlotConfiguration[byteCount].offset = 0;
-                model.eeprom.CANSlotConfiguration[byteCount].requestID = (OutgoingIDs[byteCount].Request);
-                model.eeprom.CANSlotConfiguration[byteCount].responseID = (OutgoingIDs[byteCount].Response);
+                model.eeprom.ChannelInfo[slot].status &= ~0x80;
+                model.eeprom.VehicleSlotConfiguration[slot].id = 0;
+                model.eeprom.VehicleSlotConfiguration[slot].start = 0;
+                model.eeprom.VehicleSlotConfiguration[slot].length = 0;
+                model.eeprom.VehicleSlotConfiguration[slot].scale = 1f;
+                model.eeprom.VehicleSlotConfiguration[slot].offset = 0;
+                model.eeprom.CANSlotConfiguration[slot].requestID = (OutgoingIDs[slot].Request);
+                model.eeprom.CANSlotConfiguration[slot].responseID = (OutgoingIDs[slot].Response);
             }
 
             //Convert EEPROM back into Bytes
@@ -508,15 +508,15 @@ namespace CAN02
         public Boolean CanAdd { get { return VehicleCAN.Count < CAN02_Model.NUM_CHANNELS; } }
         public void Add()
         {
-            CanFullSignal temp = new CanFullSignal();
-            temp.Length = 1;
+            CanFullSignal signal = new CanFullSignal();
+            signal.Length = 1;
 
-            EditCANSignal dialog = new EditCANSignal(temp, this.DataBaseSignals);
+            EditCANSignal dialog = new EditCANSignal(signal, this.DataBaseSignals);
             if (dialog.ShowDialog().Value)
             {
-                temp.Copy(dialog.Signal);
-                VehicleCAN.Add(temp);
-                SelectedChannel = temp;
+                signal.Copy(dialog.Signal);
+                VehicleCAN.Add(signal);
+                SelectedChannel = signal;
 
                 UpdateOutgoingChannels();
             }
@@ -596,8 +596,8 @@ namespace CAN02
 
                 this.DataBaseSignals.Clear();
 
-                foreach (CanFullSignal temp in e.CanSignals)
-                    this.DataBaseSignals.Add(temp);
+                foreach (CanFullSignal signal in e.CanSignals)
+                    this.DataBaseSignals.Add(signal);
             }
 
             if (ProgressComplete != null) ProgressComplete(this, new EventArgs());
@@ -670,9 +670,9 @@ namespace CAN02
             }
         }
 
-        private void SaveDBC(string p)
+        private void SaveDBC(string filename)
         {
-            using (TextWriter fw = new StreamWriter(p))
+            using (TextWriter fw = new StreamWriter(filename))
             {
                 fw.WriteLine(string.Format("VERSION {0}{0}", '"'));
                 fw.Write("\r\n\r\nNS_ : \r\n\tNS_DESC_\r\n\tCM_\r\n\tBA_DEF_\r\n\tBA_\r\n\tVAL_\r\n\tCAT_DEF_\r\n\tCAT_\r\n\tFILTER\r\n\tBA_DEF_DEF_\r\n\tEV_DATA_\r\n\tENVVAR_DATA_\r\n\tSGTYPE_\r\n\tSGTYPE_VAL_\r\n\tBA_DEF_SGTYPE_\r\n\tBA_SGTYPE_\r\n\tSIG_TYPE_REF_\r\n\tVAL_TABLE_\r\n\tSIG_GROUP_\r\n\tSIG_VALTYPE_\r\n\tSIGTYPE_VALTYPE_\r\n\tBO_TX_BU_\r\n\tBA_DEF_REL_\r\n\tBA_REL_\r\n\tBA_DEF_DEF_REL_\r\n\tBU_SG_REL_\r\n\tBU_EV_REL_\r\n\tBU_BO_REL_\r\n\r\nBS_:\r\n\r\nBU_:\r\n\r\n\r\n");
@@ -728,7 +728,7 @@ namespace CAN02
         {
             get
             {
-                DefaultBaudRate temp = DefaultBaudRate.Custom;
+                DefaultBaudRate baudRate = DefaultBaudRate.Custom;
                 // The rate matches a named value only if the bit rate agrees and the register pair
                 // is exactly the standard one. Any other pair reporting the same rate is shown as
                 // Custom.
@@ -741,33 +741,33 @@ namespace CAN02
                         {
                             case DefaultBaudRate.OneMHz:
                                 // Here continue moves on to the next enum value, not out of the
-                                // switch, so a mismatch leaves temp unchanged.
+                                // switch, so a mismatch leaves baudRate unchanged.
                                 if (this.BitTimingSetting.Btr[0] != 0x80 || this.BitTimingSetting.Btr[1] != 0x32)
                                     continue;
-                                temp = (DefaultBaudRate)obj;
+                                baudRate = (DefaultBaudRate)obj;
                                 break;
                             //500
                             case DefaultBaudRate.FiveHundredKHz:
                                 if (this.BitTimingSetting.Btr[0] != 0x81 || this.BitTimingSetting.Btr[1] != 0x32)
                                     continue;
-                                temp = (DefaultBaudRate)obj;
+                                baudRate = (DefaultBaudRate)obj;
                                 break;
                             //250
                             case DefaultBaudRate.TwoHundredFiftyKHz:
                                 if (this.BitTimingSetting.Btr[0] != 0x83 || this.BitTimingSetting.Btr[1] != 0x32)
                                     continue;
-                                temp = (DefaultBaudRate)obj;
+                                baudRate = (DefaultBaudRate)obj;
                                 break;
                             //125
                             case DefaultBaudRate.OneHundredTwentyFiveKHz:
                                 if (this.BitTimingSetting.Btr[0] != 0x87 || this.BitTimingSetting.Btr[1] != 0x32)
                                     continue;
-                                temp = (DefaultBaudRate)obj;
+                                baudRate = (DefaultBaudRate)obj;
                                 break;
                         }
                     }
                 }
-                return temp;
+                return baudRate;
             }
             set
             {
