@@ -665,7 +665,6 @@ namespace CAN02
                     }
 
                     tw.WriteLine(name1);
-                    UInt32 id = chan.ID.Response;
                 }
             }
         }
@@ -682,7 +681,7 @@ namespace CAN02
                 // when two signals are packed per frame and 4 when there is one.
                 if (model.eeprom.CANSettings.mode != (Byte)CANModes.POLLED_MELMEVO)
                 {
-                    dLC = (byte)(IsPacked ? 8 * 1 : 4 * 1);
+                    dLC = (byte)(IsPacked ? 8 : 4);
                 }
 
                 foreach (OutgoingChannel chan in OutgoingChannels)
@@ -735,7 +734,7 @@ namespace CAN02
                 foreach (object obj in Enum.GetValues(typeof(DefaultBaudRate)))
                 {
                     //Only check when valid...
-                    if (Maths.Compare(this.BitTimingSetting.BitRateKhz, (Double)(int)obj) == 0)
+                    if (Maths.Compare(this.BitTimingSetting.BitRateKhz, (int)obj) == 0)
                     {
                         switch ((DefaultBaudRate)obj)
                         {
@@ -791,7 +790,7 @@ namespace CAN02
                             btr0 = 0x87;
                             break;
                     }
-                    this.BitTimingSetting = new BitTimingSetting(btr0, 0x32, (Double)(int)value);
+                    this.BitTimingSetting = new BitTimingSetting(btr0, 0x32, (int)value);
                 }
             }
         }

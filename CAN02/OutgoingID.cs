@@ -29,7 +29,7 @@ namespace CAN02
                     {
                         // Setting the property again queues another check, which then finds the
                         // value in range and does nothing more.
-                        Response = (uint)maxID;
+                        Response = maxID;
                         OnNotify("ResponseIdHex");
                     }
                 };
@@ -64,7 +64,7 @@ namespace CAN02
                     uint maxID = (_model.eeprom.CANSettings.extendedIdents == 0) ? 2047U : 536870911U;
                     if (Request > maxID) // Set to max.
                     {
-                        Request = (uint)maxID;
+                        Request = maxID;
                         OnNotify("RequestIdHex");
                     }
                 };

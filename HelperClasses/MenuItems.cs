@@ -18,13 +18,11 @@ namespace HelperClasses
                 MenuItem mi = (MenuItem)UnitMenu.Items[0];
                 UnitMenu.Items.Remove(mi);
                 ApplicationMenu.Items.Insert(InsertAt++, mi);
-                mi = null;
             }
             if (UnitMenu.Parent is Panel)
             {
                 ((Panel)UnitMenu.Parent).Children.Remove(UnitMenu);
             }
-            UnitMenu = null;
         }
     }
 }

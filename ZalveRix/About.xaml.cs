@@ -28,7 +28,7 @@ namespace ZalveRix
         {
             InitializeComponent();
             // Needs a main window to exist before this dialog is built.
-            Title = string.Format("{0} {1}", (string)Application.Current.Resources["About"], Application.Current.MainWindow.Title);
+            Title = string.Format("{0} {1}", Application.Current.Resources["About"], Application.Current.MainWindow.Title);
 
             product.Text = Application.Current.MainWindow.Title;
             version.Text = AssemblyInformation.Version;
@@ -43,10 +43,10 @@ namespace ZalveRix
                 {
                     if (unitModule.ModelNumber == unitInfo.ModelNumber)
                     {
-                        unitType.Text = string.Format("{0} {1}", (string)Application.Current.Resources["UnitType"], unitModule.MelmevoName);
+                        unitType.Text = string.Format("{0} {1}", Application.Current.Resources["UnitType"], unitModule.MelmevoName);
                         // Serial number is cast to int and padded to six digits; for example 1234
                         // shows as 001234, and longer numbers show in full.
-                        unitSerialNumber.Text = string.Format("{0} {1}", (string)Application.Current.Resources["UnitSerialNumber"], ((int)unitInfo.SerialNumber).ToString("000000"));
+                        unitSerialNumber.Text = string.Format("{0} {1}", Application.Current.Resources["UnitSerialNumber"], ((int)unitInfo.SerialNumber).ToString("000000"));
 
                         // A version of 0.0 build 0 is treated as not reported, so that line is
                         // collapsed rather than shown as zeros.
@@ -56,7 +56,7 @@ namespace ZalveRix
                         }
                         else
                         {
-                            unitFirmwareVersion.Text = string.Format("{0} {1}.{2} {3} {4}", (string)Application.Current.Resources["UnitFirmwareVersion"], unitInfo.Major, unitInfo.Minor, (string)Application.Current.Resources["Build"], unitInfo.Build);
+                            unitFirmwareVersion.Text = string.Format("{0} {1}.{2} {3} {4}", Application.Current.Resources["UnitFirmwareVersion"], unitInfo.Major, unitInfo.Minor, Application.Current.Resources["Build"], unitInfo.Build);
                         }
 
                         if (string.IsNullOrEmpty(unitInfo.FirmwareString))
@@ -65,7 +65,7 @@ namespace ZalveRix
                         }
                         else
                         {
-                            unitFirmwareString.Text = string.Format("{0} {1}", (string)Application.Current.Resources["UnitFirmwareDetails"], unitInfo.FirmwareString);
+                            unitFirmwareString.Text = string.Format("{0} {1}", Application.Current.Resources["UnitFirmwareDetails"], unitInfo.FirmwareString);
                         }
                     }
                 }

@@ -313,7 +313,6 @@ namespace ZalveRix
                         // The separate domain is unloaded once the control has been created from
                         // the types it loaded, and also when loading or creating it fails.
                         AppDomain.Unload(domain);
-                        domain = null;
                     }
 
                     AppDomain.CurrentDomain.GetAssemblies();
