@@ -126,11 +126,11 @@ namespace CAN02
 
             // Bit rate = xtal / (2 x (brp+1) x (3+seg1+seg2)). Example: 16 MHz, brp 1, seg1 12,
             // seg2 1 gives 16e6 / (2 x 2 x 16) = 250000 Hz.
-            double deltaTime = xtal / (2 * (brp + 1) * (3 + seg1 + seg2));
+            double bitRateHz = xtal / (2 * (brp + 1) * (3 + seg1 + seg2));
 
             numberOfSamples = (NumberOfSamples)(((btr1 & 0x80) == 0x80) ? 3 : 1);
 
-            return new BitTimingSetting(btr0, btr1, deltaTime / 1E3);
+            return new BitTimingSetting(btr0, btr1, bitRateHz / 1E3);
         }
 
         /// <summary>
@@ -191,13 +191,13 @@ namespace CAN02
             // window of plus or minus 10000 Hz.
             tolerance = (requiredBaudRateHz / 100) * tolerance;
 
-            double deltaTime;
+            double bitRateHz;
             double maxBaudRateHz = requiredBaudRateHz + tolerance;
             double minBaudRateHz = requiredBaudRateHz - tolerance;
             if (minBaudRateHz < minimumAllowableBaudRateHz)
                 minBaudRateHz = minimumAllowableBaudRateHz;
 
-            double sampleCount = 0;
+            double quantumLength = 0;
 
             //The value oscillator frequency / 2 (sclk) is used by the CAN controller to generate the CANbus bit timings. These bit
             //timings are based upon a number of programmable timing parameters, brp, sjw, tseg1 and tseg2 which are held in bit
@@ -217,32 +217,32 @@ namespace CAN02
                 {
                     for (seg2 = 1; seg2 < 8; seg2++)//2tq to 8tq.
                     {
-                        deltaTime = xtal / (2 * (brp + 1) * (3 + seg1 + seg2));
+                        bitRateHz = xtal / (2 * (brp + 1) * (3 + seg1 + seg2));
                                                
                         // Both window limits are inclusive, and seg1 plus seg2 must be at least 5
                         // register units.
-                        if (Maths.Compare(deltaTime, minBaudRateHz) != ValueIs.Less
-                                    && Maths.Compare(deltaTime, maxBaudRateHz) != ValueIs.Greater
+                        if (Maths.Compare(bitRateHz, minBaudRateHz) != ValueIs.Less
+                                    && Maths.Compare(bitRateHz, maxBaudRateHz) != ValueIs.Greater
                                     && (seg1 + seg2) >= 5)
                         {
                             // One time quantum lasts (brp+1) x sclk seconds.
-                            sampleCount = sclk * (brp + 1);
-                            double val = (seg1 + 1) * sampleCount;
+                            quantumLength = sclk * (brp + 1);
+                            double tseg1Length = (seg1 + 1) * quantumLength;
                             // With three samples TSEG1 gets two more quanta, and the range checks
                             // below use that longer segment.
-                            if (numberOfSamples == NumberOfSamples.Three) val += (2 * sampleCount);
-                            double val2 = (seg2 + 1) * sampleCount;
+                            if (numberOfSamples == NumberOfSamples.Three) tseg1Length += (2 * quantumLength);
+                            double tseg2Length = (seg2 + 1) * quantumLength;
                             // TSEG2 needs at least 2 quanta and TSEG1 at least 3.
-                            if (val2 >= 2 * sampleCount && val >= 3 * sampleCount)
+                            if (tseg2Length >= 2 * quantumLength && tseg1Length >= 3 * quantumLength)
                             {
                                 for (sjw = 0; sjw < 4; sjw++)
                                 {
-                                    double val3 = (sjw + 1) * sampleCount;
+                                    double sjwLength = (sjw + 1) * quantumLength;
                                     // SJW may be no longer than either phase segment.
-                                    if (val2 >= val3 && val >= val3)
+                                    if (tseg2Length >= sjwLength && tseg1Length >= sjwLength)
                                     {
                                         //If we are checking three samples we must ensure there are two more tqs left in TSeg1.
-                                        if (numberOfSamples == NumberOfSamples.One || val >= val3 + (2 * sampleCount)) 
+                                        if (numberOfSamples == NumberOfSamples.One || tseg1Length >= sjwLength + (2 * quantumLength)) 
                                         {
                                             //Works out the quanta in a single bit time: one sync quantum, TSEG1 and TSEG2.
                                             double tqCount = 3 + seg1 + seg2;
@@ -251,7 +251,7 @@ namespace CAN02
                                             {                                       
                                                 // Every SJW that passes adds a separate entry, so
                                                 // one brp/seg pair can appear up to four times.
-                                                possibleSettings.Add(new CanSettings(brp, seg1, seg2, sjw, val, val2, (deltaTime / 1E3)));
+                                                possibleSettings.Add(new CanSettings(brp, seg1, seg2, sjw, tseg1Length, tseg2Length, (bitRateHz / 1E3)));
                                             }
                                         }
                                     }
@@ -335,11 +335,11 @@ namespace CAN02
                         if (Maths.Compare(time, minBaudRateHz) != ValueIs.Less
                             && Maths.Compare(time, maxBaudRateHz) != ValueIs.Greater)
                         {
-                            double total2 = 1 / requiredBaudRateHz; //Time for entire bit.
+                            double bitTime = 1 / requiredBaudRateHz; //Time for entire bit.
                             // The quanta per bit the required rate needs, rounded to the nearest
                             // whole number. Kept only when it equals the candidate total, so a
                             // setting is kept only if it lands on the nearest quantum count.
-                            byte sum = (byte)Math.Round(total2 / deltaTime); //Sum total of sync, prop, phase1 and 2.
+                            byte sum = (byte)Math.Round(bitTime / deltaTime); //Sum total of sync, prop, phase1 and 2.
 
                             // The added prop <= phase rule drops settings with a long first
                             // segment.
