@@ -140,18 +140,18 @@ namespace HelperClasses
 
                 //declare the Tripple DES service class instance.
                 TripleDESCryptoServiceProvider tdes = new TripleDESCryptoServiceProvider();
-                CryptoStream encStream = new CryptoStream(msOut, tdes.CreateDecryptor(tdesKey, tdesIV), CryptoStreamMode.Write);
-                using (encStream)
+                CryptoStream decStream = new CryptoStream(msOut, tdes.CreateDecryptor(tdesKey, tdesIV), CryptoStreamMode.Write);
+                using (decStream)
                 {
                     // Read from the input file, write and to the output stream
                     while (rdlen < totlen)
                     {
                         int len = fin.Read(bin, 0, blockSize);
-                        encStream.Write(bin, 0, len);
+                        decStream.Write(bin, 0, len);
                         rdlen = rdlen + len;
                     }
                     //Flush to the stream
-                    encStream.FlushFinalBlock();
+                    decStream.FlushFinalBlock();
                     //Now write to the output file stream
                     msOut.WriteTo(fout);
                 }

@@ -281,10 +281,10 @@ namespace ZalveRix
 
                     try
                     {
-                        Assembly assemblyWordTemplate = domain.Load(dll);
+                        Assembly pluginAssembly = domain.Load(dll);
 
                         // Find all types that derive directly from UserControl
-                        Type[] types = assemblyWordTemplate.GetTypes();
+                        Type[] types = pluginAssembly.GetTypes();
                         foreach (Type type in types)
                         {
                             // Only types whose direct base is UserControl are considered. A control

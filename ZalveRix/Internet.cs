@@ -101,9 +101,9 @@ namespace ZalveRix
             {
                 if ((bool)((DownloadFileResult)e.Result).Result)
                 {
-                    Version d = ExternalDLL.GetDLLVersion(((DownloadFileResult)e.Result).DownloadedFile);
-                    Version r = ExternalDLL.GetDLLVersion(((DownloadFileResult)e.Result).requiredDLL.Name);
-                    if (r.CompareTo(d) == -1 && d.CompareTo(((DownloadFileResult)e.Result).requiredDLL.version) != -1)
+                    Version downloadedVersion = ExternalDLL.GetDLLVersion(((DownloadFileResult)e.Result).DownloadedFile);
+                    Version installedVersion = ExternalDLL.GetDLLVersion(((DownloadFileResult)e.Result).requiredDLL.Name);
+                    if (installedVersion.CompareTo(downloadedVersion) == -1 && downloadedVersion.CompareTo(((DownloadFileResult)e.Result).requiredDLL.version) != -1)
                         File.Copy(((DownloadFileResult)e.Result).DownloadedFile, ((DownloadFileResult)e.Result).requiredDLL.Name, true);
                 }
             }
